@@ -1,0 +1,154 @@
+/*
+ * Helpers for strings and API results, plus a Linux shell runner. The ToJSONString overloads
+ * serialize either result type through UsKJSONTools, and ToAPIResult and ToKAPIResult copy result,
+ * data and msg between the two types. String_Linux_Bash_Result runs a command through /bin/bash -c
+ * and appends both output streams to a log file. After the wait it returns the log text in msg and
+ * the exit code in result. The two-argument overload joins its arguments with a space and calls
+ * it.
+ */
+using Microsoft.AspNetCore.Http;
+using System;
+using System.Diagnostics;
+using Us.Core.Entity;
+using Us.Core.FrameWork;
+
+namespace Us.Standard.UsTools
+{ 
+    //扩展类方法
+    public static class SollaRexExtenExt
+    {
+        // 若第一个参数为空或是空字符串，就返回第二个参数值
+        public static string Ext_UsDoubleSelect(this string sOne, string sTwo)
+        {
+            string sRes = sOne;
+            // Only null and "" fall back to sTwo; a whitespace-only sOne such as " " is returned
+            // as is.
+            if (string.IsNullOrEmpty(sOne))
+            {
+                sRes = sTwo;
+            }
+            return sRes;
+        }
+
+        public static string ToJSONString(this Us.Core.FrameWork.APIResult r)
+        {
+            string sRes = UsKJSONTools.SerializeObjectV2(r, true);
+            return sRes;
+        }
+
+        public static string ToJSONString(this KAPIResult r)
+        {
+            string sRes = UsKJSONTools.SerializeObjectV2(r, true);
+            return sRes;
+        }
+
+        public static Us.Core.FrameWork.APIResult ToAPIResult(this KAPIResult kr)
+        {
+            Us.Core.FrameWork.APIResult r = new Us.Core.FrameWork.APIResult()
+            {
+                result = kr.result,
+                data = kr.data,
+                msg = kr.msg
+            };
+            return r;
+
+        }
+
+        public static KAPIResult ToKAPIResult(this Us.Core.FrameWork.APIResult kr)
+        {
+            KAPIResult r = new()
+            {
+                result = kr.result,
+                data = kr.data,
+                msg = kr.msg
+            };
+            return r;
+        }
+
+
+        // Linux 专用：执行 bash 命令（支持转义引号、输出重定向）
+        public static KAPIResult String_Linux_Bash_Result(string para,int WaitTime=1500)
+        {
+            KAPIResult r = new();
+
+            // Off Linux nothing runs: result is -101 and msg is empty.
+            if (!SollaRexMapPath.IsLinuxRunTime())
+            {
+                r.result = -101;
+                r.msg = "";
+                return r;
+            }
+
+            try
+            {
+                string args = para;
+
+                string logfile = "/kcmdlog.txt";
+                logfile = SollaRexMapPath.UsPath(logfile);
+                // The redirects append, so a log left by an earlier run is deleted first to keep
+                // only this command's output.
+                SollaRexFileTools.UsFileDeletePhysics(logfile);
+                string color = " 2>>"+logfile+"" + " 1>>"+logfile+""; // 标准错误和标准输出都追加到日志文件
+                // Double quotes are escaped because the whole command sits inside -c "...": echo
+                // "hi" becomes echo \"hi\" 2>>LOG 1>>LOG and is passed as -c " echo \"hi\" 2>>LOG
+                // 1>>LOG".
+                string argscolor = args.Replace("\"", "\\\"");
+                argscolor = argscolor + color;
+                using (var process = new Process())
+                {
+                    process.StartInfo = new ProcessStartInfo
+                    {
+                        FileName = "/bin/bash", // 直接指定 bash 可执行文件
+                        Arguments = $"-c \" {argscolor}\"", // 转义内部引号
+                         
+                        RedirectStandardOutput = true,
+                        UseShellExecute = false, // Linux 必须为 false
+                        CreateNoWindow = true,
+                    };
+
+                    process.Start();
+                    // WaitTime 0 waits with no limit; any other value waits at most that many
+                    // milliseconds.
+                    if (WaitTime==0)
+                    {
+                        process.WaitForExit();
+                    }else
+                    {
+                        process.WaitForExit(WaitTime);
+                    }
+                    
+
+                    KAPIResult cmdr = SollaRexFileTools.UsFileReadPhysics(logfile);
+                    r.msg = cmdr.msg;
+
+                    // ExitCode throws if the process is still running after a timed wait, so that
+                    // case ends in the catch with result -102.
+                    r.result =process.ExitCode;
+
+                    process.Kill();
+
+                    SollaRexFileTools.UsFileDeletePhysics(logfile);
+
+
+
+                }
+            }
+            catch (Exception e)
+            {
+                // The exception message goes to msg and the exception itself to data.
+                r.result = -102;
+                r.msg = e.Message;
+                r.data = e;
+            }
+
+            return r;
+        }
+
+        public static KAPIResult String_Linux_Bash_Result(string filename,string arguments, int WaitTime = 1500)
+        {
+            string cmdTxt = filename + " " + arguments;
+            return String_Linux_Bash_Result(cmdTxt, WaitTime);
+        }
+
+    }
+}
