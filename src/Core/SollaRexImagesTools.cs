@@ -227,7 +227,7 @@ namespace Us.Standard.UsTools.Core
                 // quality 100.
                 SKEncodedImageFormat format=  imgformat;
                 using (var data = image.Encode(format, 100))
-                using (var stream = File.OpenWrite(filename))
+                using (var stream = File.Create(filename))
                 {
                     data.SaveTo(stream);
                     return;

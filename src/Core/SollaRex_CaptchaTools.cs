@@ -75,14 +75,13 @@ namespace Us.Standard.UsTools.Core
                     canvas.Clear(SKColors.White);
                     // One typeface, chosen at random from the found names, is used for every
                     // character of an image.
+                    using var skFont = new SKFont(SKTypeface.FromFamilyName(oConfig.oFontNames[rand.Next(oConfig.oFontNames.Length)], SKFontStyle.Normal), rcnf._fontSize);
                     var font = new SKPaint
                     {
                         IsAntialias = true,
-                        TextSize = rcnf._fontSize,
-                        Typeface = SKTypeface.FromFamilyName(oConfig.oFontNames[rand.Next(oConfig.oFontNames.Length)], SKFontStyle.Normal),
                         Color = GetRandomColor(rcnf, rand)
                     };
-                    var metrics = font.FontMetrics;
+                    var metrics = skFont.Metrics;
                     // Skia ascent is negative, so this centers the text box vertically: with
                     // height 40, ascent -18 and descent 5, the baseline is (40+5+18)/2-5 = 26.5,
                     // leaving 8.5 pixels above and below.
@@ -102,7 +101,7 @@ namespace Us.Standard.UsTools.Core
                         // give span 95 and slots of 23, so character i starts at 23*i plus 0 to 4.
                         float left = (span / rcnf._codeLength) * (i) + rand.Next(0, rcnf._iLeftSpace);
                         float top = baseline + rand.Next(-5, 5);//5和-5
-                        canvas.DrawText(_code[i].ToString(), left, top, font);
+                        canvas.DrawText(_code[i].ToString(), left, top, skFont, font);
                         canvas.Restore();
                     }
                     // Lines are optional, but noise always runs; a _DrawPixelCount of 0 draws

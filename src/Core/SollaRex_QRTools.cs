@@ -130,12 +130,12 @@ namespace Us.Standard.UsTools.Core
 						{
 							var logoPaint = new SKPaint
 							{
-								IsAntialias = true,
-								FilterQuality = SKFilterQuality.High
+								IsAntialias = true
 							};
 
 							var destRect = new SKRect(xPos, yPos, xPos + logoSize, yPos + logoSize);
-							canvas.DrawBitmap(logoBitmap, destRect, logoPaint);
+							using var logoImage = SKImage.FromBitmap(logoBitmap);
+							canvas.DrawImage(logoImage, destRect, new SKSamplingOptions(SKCubicResampler.Mitchell), logoPaint);
 						}
 					}
 				}
