@@ -411,8 +411,8 @@ namespace Us.Standard.UsTools
             */
             string userAgent = Us_GetUserAgent(request);
 
-            // Case-sensitive substring test of the agent against sDefault.
-            if (userAgent.Contains(sDefault))
+            // Case-insensitive substring test, since agents carry "MicroMessenger".
+            if (userAgent.IndexOf(sDefault, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return true;
             }
