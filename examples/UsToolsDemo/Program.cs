@@ -152,6 +152,10 @@ var set = new Us_Core_Upload_Set();
 var extCheck = SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, upfile);
 var sizeCheck = SollaRexUploadTools.SollaRex_Upload_Check_Length(set, uploadSize);
 Console.WriteLine($"[upload] extCheck={extCheck.result} {extCheck.msg} sizeCheck={sizeCheck.result} {sizeCheck.msg} size={SollaRexUploadTools.SollaRex_Tools_SizeFormat(uploadSize)}");
+if (extCheck.result != 0 || sizeCheck.result != 0)
+{
+    return;
+}
 upfile.file_full_path = SollaRexUploadTools.SollaRex_Upload_Save_PathGet(set, new UsTokenUserInfo { roleid = "r1", userid = "u1" }, upfile);
 File.WriteAllText(SollaRexMapPath.UsPath(upfile.file_full_path), text);
 var renamed = SollaRexUploadTools.SollaRex_FileInfo_Get(uploadName);

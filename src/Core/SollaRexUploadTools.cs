@@ -178,7 +178,7 @@ namespace Us.Standard.UsTools.Core
             if (size > ksize)
             {
                 vi.result = -1;
-                vi.msg = string.Format(set.msg_error_size, ksize.ToString()+"MB");
+                vi.msg = string.Format(set.msg_error_size, SollaRex_Tools_SizeFormat(ksize));
             }
 
             return vi;

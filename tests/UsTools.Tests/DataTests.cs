@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Threading.Tasks;
 using Us.Core.FrameWork;
 using Us.Standard.UsTools;
 using Us.Standard.UsTools.Core;
@@ -48,23 +49,23 @@ namespace UsTools.Tests
         }
 
         [Fact]
-        public void File_content_is_read_and_missing_files_give_null()
+        public async Task File_content_is_read_and_missing_files_give_null()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
             File.WriteAllText(path, "<p>内容</p>");
             Assert.True(KvpFileTools.Exists(path));
-            Assert.Equal("<p>内容</p>", KvpFileTools.GetContentAsync(path).Result);
+            Assert.Equal("<p>内容</p>", await KvpFileTools.GetContentAsync(path));
 
             File.WriteAllText(path, "<p>new</p>");
             KvpFileTools.Invalidate(path);
             KvpFileTools.ClearAll();
-            Assert.Equal("<p>new</p>", KvpFileTools.GetContentAsync(path).Result);
+            Assert.Equal("<p>new</p>", await KvpFileTools.GetContentAsync(path));
 
-            Assert.Null(KvpFileTools.GetContentAsync(path + ".missing").Result);
-            Assert.Null(KvpFileTools.GetContentAsync("/no/such/dir/file.html").Result);
-            Assert.Null(KvpFileTools.GetContentAsync(" ").Result);
+            Assert.Null(await KvpFileTools.GetContentAsync(path + ".missing"));
+            Assert.Null(await KvpFileTools.GetContentAsync("/no/such/dir/file.html"));
+            Assert.Null(await KvpFileTools.GetContentAsync(" "));
             Assert.False(KvpFileTools.Exists(""));
-            Assert.ThrowsAny<Exception>(() => KvpFileTools.GetContentAsync(Path.GetTempPath()).Result);
+            await Assert.ThrowsAnyAsync<Exception>(() => KvpFileTools.GetContentAsync(Path.GetTempPath()));
         }
 
         [Fact]
@@ -106,7 +107,9 @@ namespace UsTools.Tests
             Assert.Contains("jpg.jpeg.png.gif", exe.msg);
             Assert.Equal(-1, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.png.exe")).result);
             Assert.Equal(0, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.exe.JPG")).result);
-            Assert.Equal(-1, SollaRexUploadTools.SollaRex_Upload_Check_Length(set, 2048 * 1024 + 1).result);
+            var large = SollaRexUploadTools.SollaRex_Upload_Check_Length(set, 2048 * 1024 + 1);
+            Assert.Equal(-1, large.result);
+            Assert.EndsWith("2MB", large.msg);
         }
 
         [Fact]
