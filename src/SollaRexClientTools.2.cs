@@ -21,10 +21,12 @@ namespace Us.Standard.UsTools
         /// <returns></returns>
         public static string UsGetUserIP(HttpRequest request, string sDefault = "127.0.0.1")
         {
-            String sBack = (request.HttpContext.Request.Headers["X-Forwarded-For"]).FirstOrDefault();
+            //只信任本机代理转发的 X-Forwarded-For，且只取其最后一个地址
+            System.Net.IPAddress remote = request.HttpContext.Connection.RemoteIpAddress;
+            String sBack = remote != null && System.Net.IPAddress.IsLoopback(remote) ? request.HttpContext.Request.Headers["X-Forwarded-For"].ToString().Split(',').Last().Trim() : "";
             if (String.IsNullOrEmpty(sBack))
             {
-                sBack = request.HttpContext.Connection.RemoteIpAddress.ToString();;
+                sBack = remote?.ToString() ?? sDefault;
             }
 
             if (sBack == "::1")
@@ -215,6 +217,11 @@ namespace Us.Standard.UsTools
             {
                 sBack = "Windows NT4";
             }
+            /*Mac 须在 Me、98、95 之前*/
+            else if (userAgent.Contains("Mac"))
+            {
+                sBack = "Mac";
+            }
             else if (userAgent.Contains("Me"))
             {
                 sBack = "Windows Me";
@@ -227,10 +234,6 @@ namespace Us.Standard.UsTools
             {
                 sBack = "Windows 95";
             }
-            else if (userAgent.Contains("Mac"))
-            {
-                sBack = "Mac";
-            }
             return sBack;
         }
 
@@ -239,7 +242,7 @@ namespace Us.Standard.UsTools
         {
             string sAndroidOSName = "Android";
             int androidIndex = userAgent.IndexOf("Android");
-            if (androidIndex != -1)
+            if (androidIndex != -1 && androidIndex + 8 <= userAgent.Length)
             {
                 int versionStartIndex = androidIndex + 8;
                 int versionEndIndex = userAgent.IndexOfAny(new[] { ' ', ';' }, versionStartIndex);

@@ -78,15 +78,16 @@ namespace Us.Standard.UsTools
 
         public static string UsGetUserIP(HttpRequest request, string sDefault = "127.0.0.1")
         {
-            // X-Forwarded-For takes precedence over the socket address when it is present. Its
-            // first value is returned as is, so a single header line holding several
-            // comma-separated addresses comes back whole.
-            string ipssList = request.HttpContext.Request.Headers["X-Forwarded-For"].FirstOrDefault();
+            // X-Forwarded-For is trusted only when the connection comes from a proxy on this
+            // machine, and only its last address, the one that proxy saw, is taken: a client can
+            // write any addresses before it.
+            System.Net.IPAddress remote = request.HttpContext.Connection.RemoteIpAddress;
+            string ipssList = remote != null && System.Net.IPAddress.IsLoopback(remote) ? request.HttpContext.Request.Headers["X-Forwarded-For"].ToString().Split(',').Last().Trim() : "";
 
             if (string.IsNullOrEmpty(ipssList))
             {
-                // With no forwarding header, the connection's remote address is used.
-                ipssList = request.HttpContext.Connection.RemoteIpAddress.ToString();
+                // Otherwise the connection's remote address is used, and sDefault when it has none.
+                ipssList = remote?.ToString() ?? sDefault;
             }
 
             //IPv6 环回地址替换为默认值
@@ -229,8 +230,8 @@ namespace Us.Standard.UsTools
             // iPhone/iPad/Mac判断
             else if (userAgent.Contains("iPhone"))
             {
-                // iPhone, iPod and iPad are tested before the final Mac check because those agents
-                // also contain Mac.
+                // iPhone, iPod and iPad are tested before the Mac check because those agents also
+                // contain Mac.
                 sRes = "iPhone";
             }
             else if (userAgent.Contains("iPod"))
@@ -310,6 +311,12 @@ namespace Us.Standard.UsTools
             {
                 sRes = "Windows NT4";
             }
+            // Mac系统判断（无显式系统名时的处理）
+            else if (userAgent.Contains("Mac"))
+            {
+                // Mac comes before the Me, 98 and 95 checks, which its version numbers can match.
+                sRes = "Mac";
+            }
             else if (userAgent.Contains("Me"))
             {
                 sRes = "Windows Me";
@@ -321,11 +328,6 @@ namespace Us.Standard.UsTools
             else if (userAgent.Contains("95"))
             {
                 sRes = "Windows 95";
-            }
-            // Mac系统判断（无显式系统名时的处理）
-            else if (userAgent.Contains("Mac"))
-            {
-                sRes = "Mac";
             }
 
 
@@ -344,7 +346,7 @@ namespace Us.Standard.UsTools
 
             // 查找 "Android" 的位置，截取其后的版本号
             int index = userAgent.IndexOf("Android");
-            if (index != -1)
+            if (index != -1 && index + 8 <= userAgent.Length)
             {
                 // 从 "Android" 后开始截取版本号（可能有空格或分号分隔）
                 int start = index + 8; // "Android" 长度为 7，后跟空格或分号

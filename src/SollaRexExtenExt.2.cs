@@ -2,6 +2,7 @@ using SkiaSharp;
 using System;
 
 using Us.Core.FrameWork;
+using Us.Core.FrameWork.Utils;
 
 namespace Us.Standard.UsTools
 {
@@ -69,13 +70,13 @@ namespace Us.Standard.UsTools
             try
             {
                 string arguments = para;
-                string svlogs = "/kcmdlog.txt";
+                string svlogs = "/kcmdlog" + UsKGUIDTools.UsGetGUID(32) + ".txt";
                 svlogs = SollaRexMapPath.UsPath(svlogs);
                 SollaRexFileTools.UsFileDeletePhysics(svlogs);
                 /*废弃日志 发现当日志输出到文件时会带\n*/
                 string svlogsnew = " 2>>" + svlogs + @" 1>>" + svlogs;
                 string sargs = arguments.Replace("\"", "\\\"");
-                sargs += svlogsnew;
+                sargs = "{ " + sargs + "\n}" + svlogsnew;
                 using (System.Diagnostics.Process p = new System.Diagnostics.Process())
                 {
                     p.StartInfo = new System.Diagnostics.ProcessStartInfo
@@ -98,8 +99,9 @@ namespace Us.Standard.UsTools
 
                     var rs = SollaRexFileTools.UsFileReadPhysics(svlogs);
                     r.msg = rs.msg;
-                    r.result = p.ExitCode;
-                    p.Kill();
+                    /*超时仍在运行的命令连同子进程一起结束*/
+                    r.result = p.HasExited ? p.ExitCode : -102;
+                    p.Kill(true);
                     /*输出完成后删除*/
                     SollaRexFileTools.UsFileDeletePhysics(svlogs);
                 }

@@ -2,15 +2,16 @@
  * Helpers for strings and API results, plus a Linux shell runner. The ToJSONString overloads
  * serialize either result type through UsKJSONTools, and ToAPIResult and ToKAPIResult copy result,
  * data and msg between the two types. String_Linux_Bash_Result runs a command through /bin/bash -c
- * and appends both output streams to a log file. After the wait it returns the log text in msg and
- * the exit code in result. The two-argument overload joins its arguments with a space and calls
- * it.
+ * and appends both output streams to a log file of its own. After the wait it returns the log text
+ * in msg and the exit code in result, or -102 for a command that outlasts the wait and is killed.
+ * The two-argument overload joins its arguments with a space and calls it.
  */
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Diagnostics;
 using Us.Core.Entity;
 using Us.Core.FrameWork;
+using Us.Core.FrameWork.Utils;
 
 namespace Us.Standard.UsTools
 { 
@@ -83,17 +84,19 @@ namespace Us.Standard.UsTools
             {
                 string args = para;
 
-                string logfile = "/kcmdlog.txt";
+                // Each run has a log of its own, so runs at the same time keep their outputs apart.
+                string logfile = "/kcmdlog" + UsKGUIDTools.UsGetGUID(32) + ".txt";
                 logfile = SollaRexMapPath.UsPath(logfile);
-                // The redirects append, so a log left by an earlier run is deleted first to keep
-                // only this command's output.
+                // The redirects append, so a file of that name is deleted first to keep only this
+                // command's output.
                 SollaRexFileTools.UsFileDeletePhysics(logfile);
                 string color = " 2>>"+logfile+"" + " 1>>"+logfile+""; // 标准错误和标准输出都追加到日志文件
-                // Double quotes are escaped because the whole command sits inside -c "...": echo
-                // "hi" becomes echo \"hi\" 2>>LOG 1>>LOG and is passed as -c " echo \"hi\" 2>>LOG
+                // Double quotes are escaped because the whole command sits inside -c "...", and
+                // the command is grouped in braces so that the redirects take the output of every
+                // command of a list: echo "hi" is passed as -c " { echo \"hi\"<newline>} 2>>LOG
                 // 1>>LOG".
                 string argscolor = args.Replace("\"", "\\\"");
-                argscolor = argscolor + color;
+                argscolor = "{ " + argscolor + "\n}" + color;
                 using (var process = new Process())
                 {
                     process.StartInfo = new ProcessStartInfo
@@ -121,11 +124,11 @@ namespace Us.Standard.UsTools
                     KAPIResult cmdr = SollaRexFileTools.UsFileReadPhysics(logfile);
                     r.msg = cmdr.msg;
 
-                    // ExitCode throws if the process is still running after a timed wait, so that
-                    // case ends in the catch with result -102.
-                    r.result =process.ExitCode;
+                    // A command still running after a timed wait gives -102. It is killed below with
+                    // its children, so that none of them writes to the log any more.
+                    r.result = process.HasExited ? process.ExitCode : -102;
 
-                    process.Kill();
+                    process.Kill(true);
 
                     SollaRexFileTools.UsFileDeletePhysics(logfile);
 

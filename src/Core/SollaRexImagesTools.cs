@@ -117,6 +117,8 @@ namespace Us.Standard.UsTools.Core
                      // which logs and returns false.
                      bitmap = SKBitmap.Decode(para._srcpath);
                 }
+                // The source is disposed when this block is left, by any return or throw.
+                using SKBitmap source = bitmap;
 
             
                 // Placeholder size, overwritten by every mode that reaches the shared draw below.
@@ -127,15 +129,16 @@ namespace Us.Standard.UsTools.Core
                 {
                     case ResizeMode.ScaleProportional:
                         float ratio = (float)bitmap.Width / bitmap.Height;
-                        // The longer side is fitted to its target and the other follows the
-                        // aspect: 800x600 into 300x300 gives 300x225, and 600x800 gives 225x300. A
-                        // square source takes the height branch.
-                        if (ratio > 1) // 宽度大于高度
+                        // The side that is longer for the target box is fitted to its target and
+                        // the other follows the aspect: 800x600 into 300x300 gives 300x225, into
+                        // 300x100 gives 133x100, and 600x800 gives 225x300. A source with the
+                        // box's aspect takes the height branch.
+                        if (ratio > (float)para._targetwidth / para._targetheight) // 比目标框更宽
                         {
                             newWidth = para._targetwidth;
                             newHeight = (int)(para._targetwidth / ratio);
                         }
-                        else // 高度大于宽度或相等
+                        else // 比目标框更高或相等
                         {
                             newWidth = (int)(para._targetheight * ratio);
                             newHeight = para._targetheight;
@@ -185,7 +188,7 @@ namespace Us.Standard.UsTools.Core
                             canvas.DrawBitmap(bitmap, cropRect, new SKRect(0, 0, para._targetwidth, para._targetheight));
                         }
                         SollaRex_SaveBitmap(resizedBitmap1, para._savepath, para._imgformat);
-                        resizedBitmap1 = null;
+                        resizedBitmap1.Dispose();
 
                         // Crop saves and returns on its own and never reaches the shared draw
                         // below.
@@ -202,7 +205,7 @@ namespace Us.Standard.UsTools.Core
                     canvas.DrawBitmap(bitmap, new SKRect(0, 0, newWidth, newHeight));
                 }
                 SollaRex_SaveBitmap(resizedBitmap, para._savepath, para._imgformat);
-                resizedBitmap = null;
+                resizedBitmap.Dispose();
 
                 return true;
 
@@ -314,7 +317,7 @@ namespace Us.Standard.UsTools.Core
         {
             // Encodes with the defaults of SollaRex_Bitmap_To_Byte, which are PNG at quality 100,
             // and gives null when the base64 could not become a bitmap.
-            SKBitmap bitmap = SollaRex_Base64_To_BitMap(base64, format);
+            using SKBitmap bitmap = SollaRex_Base64_To_BitMap(base64, format);
             if (bitmap != null)
             {
                 return SollaRex_Bitmap_To_Byte(bitmap);

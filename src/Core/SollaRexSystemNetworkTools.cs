@@ -272,9 +272,10 @@ namespace Us.Standard.UsTools.Core
                     {
                         if (line.Trim().StartsWith(interfaceName))
                         {
-                            // After splitting on spaces, index 1 is the received bytes and index 9
-                            // is the transmitted bytes, which follow the eight receive columns.
-                            var parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                            // After splitting on spaces and the colon, which a large byte count
+                            // follows with no space, index 1 is the received bytes and index 9 is
+                            // the transmitted bytes, which follow the eight receive columns.
+                            var parts = line.Split(new[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length >= 10)
                             {
                                 bytesReceived = long.Parse(parts[1]);

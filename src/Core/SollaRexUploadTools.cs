@@ -149,11 +149,11 @@ namespace Us.Standard.UsTools.Core
                 extname = "." + lastd[lastd.Length - 1];
             }
 
-            // The upload type is lowercased, wrapped in dots and followed by ".gz". The extension
-            // passes when its lowercased text occurs anywhere in that string, so "jpg.png" accepts
-            // ".png", and ".gz" is always accepted.
-            string basedirstr = "." + set.uploadtype.ToLower() + ".gz";
-            if (basedirstr.IndexOf(extname.ToLower()) < 0)
+            // The upload type is lowercased and wrapped in dots. The extension passes when its
+            // lowercased text, followed by a dot, occurs in that string, so "jpg.png" accepts ".png"
+            // but not ".pn", and ".gz" only when gz is listed.
+            string basedirstr = "." + set.uploadtype.ToLower() + ".";
+            if (basedirstr.IndexOf(extname.ToLower() + ".") < 0)
             {
                 vi.result = -1;
                 vi.msg = string.Format(set.msg_error_ext, set.uploadtype);

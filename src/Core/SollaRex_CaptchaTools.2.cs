@@ -14,7 +14,7 @@ namespace Us.Standard.UsTools.Core
     {
         #region Private
 
-        static Random rand = new Random();
+        static Random rand = Random.Shared;
         static int previousAngle = 0;
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Us.Standard.UsTools.Core
                 {
                     canvas.Clear(SKColors.White);
                     //需要一个画笔
-                    SKPaint Paint = new SKPaint()
+                    using SKPaint Paint = new SKPaint()
                     {
                         IsAntialias = true,//抗锯齿打开
                         TextSize = rcnf._fontSize,//字体大小
@@ -138,7 +138,7 @@ namespace Us.Standard.UsTools.Core
         /// <param name="random"></param>
         private static void SollaRex_AddLine(SKCanvas canvas, int width, int height, Random random, SollaRex_Captcha_Draw_Run rcnf)
         {
-            SKPaint Paint = new SKPaint
+            using SKPaint Paint = new SKPaint
             {
                 IsAntialias = false,
                 StrokeWidth = 0.5f,
@@ -162,7 +162,7 @@ namespace Us.Standard.UsTools.Core
         /// <param name="random"></param>
         private static void SollaRex_AddNoise(SKCanvas canvas, int width, int height, Random random, SollaRex_Captcha_Draw_Run rcnf)
         {
-            SKPaint Paint = new SKPaint
+            using SKPaint Paint = new SKPaint
             {
                 IsAntialias = false,
                 StrokeWidth = 0.5f,

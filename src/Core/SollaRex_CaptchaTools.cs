@@ -3,7 +3,7 @@
  * font names, a 27-character alphabet and a random code) and stores it on the run object. It then
  * draws each character with its own color, tilt and jitter, adds optional lines and unconditional
  * noise points, and returns the encoded bytes with the code as an out value. Code characters come
- * from RandomNumberGenerator; colors, fonts and positions use one shared static System.Random.
+ * from RandomNumberGenerator; colors, fonts and positions use the thread-safe Random.Shared.
  */
 using SkiaSharp;
 using System;
@@ -16,7 +16,7 @@ namespace Us.Standard.UsTools.Core
 
     public class SollaRex_CaptchaTools
     {
-        private static Random rand = new Random();
+        private static Random rand = Random.Shared;
 
         /// <summary>
         /// Picks iLength characters with replacement from the alphabet, so iLength 0 gives an empty
@@ -76,7 +76,7 @@ namespace Us.Standard.UsTools.Core
                     // One typeface, chosen at random from the found names, is used for every
                     // character of an image.
                     using var skFont = new SKFont(SKTypeface.FromFamilyName(oConfig.oFontNames[rand.Next(oConfig.oFontNames.Length)], SKFontStyle.Normal), rcnf._fontSize);
-                    var font = new SKPaint
+                    using var font = new SKPaint
                     {
                         IsAntialias = true,
                         Color = GetRandomColor(rcnf, rand)
@@ -125,7 +125,7 @@ namespace Us.Standard.UsTools.Core
         //添加干扰线
         static void SollaRex_AddLine(SKCanvas canvas, int width, int height, Random random, SollaRex_Captcha_Draw_Run rcnf)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 IsAntialias = false,
                 StrokeWidth = 0.5f
@@ -141,7 +141,7 @@ namespace Us.Standard.UsTools.Core
         //添加干扰像素
         static void SollaRex_AddNoise(SKCanvas canvas, int width, int height, Random random, SollaRex_Captcha_Draw_Run rcnf)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 IsAntialias = false,
                 StrokeWidth = 0.5f

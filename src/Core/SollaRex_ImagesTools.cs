@@ -88,6 +88,8 @@ namespace Us.Standard.UsTools.Core
                 {
                     bitmap = SKBitmap.Decode(para._srcpath);
                 }
+                //离开时释放原图
+                using SKBitmap source = bitmap;
 
                 int newWidth = 100;
                 int newHeight = 100;
@@ -99,7 +101,7 @@ namespace Us.Standard.UsTools.Core
 
                         float scale = (float)bitmap.Width / (float)bitmap.Height;
 
-                        if (scale > 1)
+                        if (scale > (float)para._targetwidth / (float)para._targetheight)
                         {
                             newWidth = (int)(para._targetwidth);
                             newHeight = (int)((float)para._targetwidth / scale);
@@ -160,7 +162,7 @@ namespace Us.Standard.UsTools.Core
 
                         SollaRex_SaveBitmap(crop, para._savepath,para._imgformat);
 
-                        crop = null;
+                        crop.Dispose();
 
                         return true;
 
@@ -180,7 +182,7 @@ namespace Us.Standard.UsTools.Core
 
                 SollaRex_SaveBitmap(map, para._savepath,para._imgformat);
 
-                map = null;
+                map.Dispose();
 
                 return true;
             }
@@ -280,7 +282,7 @@ namespace Us.Standard.UsTools.Core
         /// <returns></returns>
         public static byte[] SollaRex_Base64_To_Byte(string base64, SKEncodedImageFormat format = SKEncodedImageFormat.Png)
         {
-            SKBitmap image = SollaRex_Base64_To_BitMap(base64, format);
+            using SKBitmap image = SollaRex_Base64_To_BitMap(base64, format);
             if (image != null)
             {
                 return SollaRex_Bitmap_To_Byte(image);

@@ -128,7 +128,7 @@ namespace Us.Standard.UsTools.Core
 
 						using (var logoBitmap = SKBitmap.Decode(sLogo))
 						{
-							var logoPaint = new SKPaint
+							using var logoPaint = new SKPaint
 							{
 								IsAntialias = true
 							};

@@ -37,10 +37,11 @@ namespace Us.Standard.UsTools.Core
         /// </summary>
         public static void  StartMonitoring()
         {
-            // Calling this again replaces the token without cancelling the earlier one, so the
-            // earlier loop keeps running and both write the same value.
+            // Calling this again cancels the earlier token first, so only one loop keeps running.
+            _cts?.Cancel();
             _cts = new CancellationTokenSource();
-            Task.Run(() => MonitorCpu(_cts.Token));
+            CancellationToken token = _cts.Token;
+            Task.Run(() => MonitorCpu(token));
         }
         /// <summary>
         /// 停止CPU监控
@@ -104,9 +105,9 @@ namespace Us.Standard.UsTools.Core
                     if (!firstRun)
                     {
                         var totalDiff = currentStats.Total - prevStats.Total;
-                        // Only Idle is differenced here, so Iowait time counts as busy. Example:
-                        // total grows by 400 and idle by 300, giving 100*(400-300)/400 = 25%.
-                        var idleDiff = currentStats.Idle - prevStats.Idle;
+                        // Idle and Iowait both count as idle time. Example: total grows by 400 and
+                        // idle plus iowait by 300, giving 100*(400-300)/400 = 25%.
+                        var idleDiff = currentStats.TotalIdle - prevStats.TotalIdle;
 
                         // Skipping a zero delta avoids dividing by zero when the counters did not
                         // move between samples.

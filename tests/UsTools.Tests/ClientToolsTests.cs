@@ -33,6 +33,7 @@ namespace UsTools.Tests
             Assert.Equal("10.0.0.5", SollaRexClientTools.UsGetUserIP(request));
             Assert.Equal("Android", SollaRexClientTools.UsGetBrower(request));
             Assert.Equal("Android 13", SollaRexClientTools.UsGetOSName(request));
+            Assert.Equal("Mac", SollaRexClientTools.UsGetOSName(Request("Mozilla/5.0 (Macintosh; Intel Mac OS X 10_15_7) AppleWebKit/537.36 Chrome/98.0.4758.109 Safari/537.36")));
             Assert.True(SollaRexClientTools.Us_IsMobile(request));
             Assert.False(SollaRexClientTools.Us_IsWeixinWeb(request));
             Assert.True(SollaRexClientTools.Us_IsAjaxRequest(request));
@@ -41,9 +42,10 @@ namespace UsTools.Tests
         }
 
         [Fact]
-        public void User_ip_prefers_the_forwarding_header_and_maps_ipv6_loopback()
+        public void User_ip_takes_the_forwarding_header_only_from_a_local_proxy_and_maps_ipv6_loopback()
         {
-            Assert.Equal("203.0.113.7, 10.0.0.1", SollaRexClientTools.UsGetUserIP(Request("", "10.0.0.5", ("X-Forwarded-For", "203.0.113.7, 10.0.0.1"))));
+            Assert.Equal("10.0.0.5", SollaRexClientTools.UsGetUserIP(Request("", "10.0.0.5", ("X-Forwarded-For", "203.0.113.7"))));
+            Assert.Equal("10.0.0.1", SollaRexClientTools.UsGetUserIP(Request("", "127.0.0.1", ("X-Forwarded-For", "203.0.113.7, 10.0.0.1"))));
             Assert.Equal("127.0.0.1", SollaRexClientTools.UsGetUserIP(Request("", "::1")));
             Assert.Equal("localhost", SollaRexClientTools.UsGetUserIP(Request("", "::1"), "localhost"));
         }

@@ -107,6 +107,8 @@ namespace UsTools.Tests
             Assert.Contains("jpg.jpeg.png.gif", exe.msg);
             Assert.Equal(-1, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.png.exe")).result);
             Assert.Equal(0, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.exe.JPG")).result);
+            Assert.Equal(-1, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.pn")).result);
+            Assert.Equal(-1, SollaRexUploadTools.SollaRex_Upload_CheckFile_Ext(set, SollaRexUploadTools.SollaRex_FileInfo_Get("a.tar.gz")).result);
             var large = SollaRexUploadTools.SollaRex_Upload_Check_Length(set, 2048 * 1024 + 1);
             Assert.Equal(-1, large.result);
             Assert.EndsWith("2MB", large.msg);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Us.Core.Entity;
 using Us.Core.FrameWork;
 using Us.Standard.UsTools;
@@ -67,6 +68,7 @@ namespace UsTools.Tests
             Assert.Equal(0, r.result);
             Assert.Equal("a  b\n", r.msg);
             Assert.Equal("x y\n", SollaRexExtenExt.String_Linux_Bash_Result("echo", "x y").msg);
+            Assert.Equal("a\nb\n", SollaRexExtenExt.String_Linux_Bash_Result("echo a; echo b").msg);
         }
 
         [Fact]
@@ -76,7 +78,11 @@ namespace UsTools.Tests
             KAPIResult missing = SollaRexExtenExt.String_Linux_Bash_Result("ls /no/such/dir");
             Assert.Equal(2, missing.result);
             Assert.Contains("No such file", missing.msg);
-            Assert.Equal(-102, SollaRexExtenExt.String_Linux_Bash_Result("sleep 2", 100).result);
+            string late = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Assert.Equal(-102, SollaRexExtenExt.String_Linux_Bash_Result("sleep 0.5; touch " + late, 100).result);
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(late));
+            Assert.Empty(Directory.GetFiles(AppContext.BaseDirectory, "kcmdlog*"));
             Assert.Equal("", SollaRexExten.String_Linux_Bash("sleep 5; echo late", 1));
         }
 

@@ -162,6 +162,9 @@ namespace UsTools.Tests
 
             SKBitmap read = SollaRex_ImagesTools.SollaRex_ReadImage_From_Path(small);
             Assert.Equal((300, 225), (read.Width, read.Height));
+            string wide = TempFile(".png");
+            Assert.True(SollaRex_ImagesTools.SollaRex_ResizeImage(source, wide, 300, 100, ResizeMode.ScaleProportional, SollaRex_ImageFormat.Png));
+            Assert.Equal((133, 100), (SKBitmap.Decode(wide).Width, SKBitmap.Decode(wide).Height));
             byte[] bytes = SollaRex_ImagesTools.SollaRex_Bitmap_To_Byte(read);
             Assert.Equal(SKColors.Red, SollaRex_ImagesTools.SollaRex_Byte_To_Bitmap(SollaRex_ImagesTools.SollaRex_ReadImage_FromPath(small)).GetPixel(299, 224));
             Assert.Equal(bytes.Length, SollaRex_ImagesTools.SollaRex_Bitmap_To_Stream(read).Length);
