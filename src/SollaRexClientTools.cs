@@ -82,23 +82,23 @@ namespace Us.Standard.UsTools
             // machine, and only its last address, the one that proxy saw, is taken: a client can
             // write any addresses before it.
             System.Net.IPAddress remote = request.HttpContext.Connection.RemoteIpAddress;
-            string ipssList = remote != null && System.Net.IPAddress.IsLoopback(remote) ? request.HttpContext.Request.Headers["X-Forwarded-For"].ToString().Split(',').Last().Trim() : "";
+            string ip = remote != null && System.Net.IPAddress.IsLoopback(remote) ? request.Headers["X-Forwarded-For"].ToString().Split(',').Last().Trim() : "";
 
-            if (string.IsNullOrEmpty(ipssList))
+            if (string.IsNullOrEmpty(ip))
             {
                 // Otherwise the connection's remote address is used, and sDefault when it has none.
-                ipssList = remote?.ToString() ?? sDefault;
+                ip = remote?.ToString() ?? sDefault;
             }
 
             //IPv6 环回地址替换为默认值
-            if (ipssList == "::1")
+            if (ip == "::1")
             {
                 // Only the exact text "::1" is replaced; every other address is returned
                 // unchanged.
-                ipssList = sDefault;
+                ip = sDefault;
             }
 
-            return ipssList;
+            return ip;
 
         }
 
@@ -376,8 +376,6 @@ namespace Us.Standard.UsTools
         public static bool Us_IsMobile(HttpRequest request, string sDefault = "Mobile,iPhone,iPad,Android")
         {
             // Returns true on the first keyword found in the agent and false when none match.
-            bool bRes = false;
-
             string userAgent = Us_GetUserAgent(request);
 
             // Keywords come from sDefault split on commas, so callers can pass their own list,
@@ -392,7 +390,7 @@ namespace Us.Standard.UsTools
                 }
             }
 
-            return bRes;
+            return false;
 
         }
         /// <summary>
@@ -432,12 +430,11 @@ namespace Us.Standard.UsTools
         /// <returns></returns>
         public static bool Us_IsAjaxRequest(HttpRequest request, string sDefault = "XMLHttpRequest")
         {
-            // This reads X-Requested-With, not the agent, whatever the variable name says.
-            string userAgent = request.Headers[SollaRexClientKey.X_Requested_With].Ext_IsDBNull();
+            string requestedWith = request.Headers[SollaRexClientKey.X_Requested_With].Ext_IsDBNull();
 
           
             // Only an exact, case-sensitive match with sDefault counts.
-            if (userAgent == sDefault)
+            if (requestedWith == sDefault)
             {
                 return true;
             }
