@@ -82,27 +82,25 @@ namespace Us.Standard.UsTools
 
             try
             {
-                string args = para;
-
                 // Each run has a log of its own, so runs at the same time keep their outputs apart.
                 string logfile = "/kcmdlog" + UsKGUIDTools.UsGetGUID(32) + ".txt";
                 logfile = SollaRexMapPath.UsPath(logfile);
                 // The redirects append, so a file of that name is deleted first to keep only this
                 // command's output.
                 SollaRexFileTools.UsFileDeletePhysics(logfile);
-                string color = " 2>>"+logfile+"" + " 1>>"+logfile+""; // 标准错误和标准输出都追加到日志文件
+                string redirects = " 2>>" + logfile + " 1>>" + logfile; // 标准错误和标准输出都追加到日志文件
                 // Double quotes are escaped because the whole command sits inside -c "...", and
                 // the command is grouped in braces so that the redirects take the output of every
                 // command of a list: echo "hi" is passed as -c " { echo \"hi\"<newline>} 2>>LOG
                 // 1>>LOG".
-                string argscolor = args.Replace("\"", "\\\"");
-                argscolor = "{ " + argscolor + "\n}" + color;
+                string command = para.Replace("\"", "\\\"");
+                command = "{ " + command + "\n}" + redirects;
                 using (var process = new Process())
                 {
                     process.StartInfo = new ProcessStartInfo
                     {
                         FileName = "/bin/bash", // 直接指定 bash 可执行文件
-                        Arguments = $"-c \" {argscolor}\"", // 转义内部引号
+                        Arguments = $"-c \" {command}\"", // 转义内部引号
                          
                         RedirectStandardOutput = true,
                         UseShellExecute = false, // Linux 必须为 false
