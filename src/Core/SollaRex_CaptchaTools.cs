@@ -26,11 +26,11 @@ namespace Us.Standard.UsTools.Core
         {
 
             SKColor[] aColor = new SKColor[] {
-                                          new  SKColor((byte)118,(byte)199,(byte)192),
-                                          new  SKColor((byte)97,(byte)216,(byte)206),
-                                          new  SKColor((byte)84,(byte)176,(byte)168),
-                                          new  SKColor((byte)117,(byte)226,(byte)217),
-                                          new  SKColor((byte)43,(byte)205,(byte)191),
+                                          new SKColor(118, 199, 192),
+                                          new SKColor(97, 216, 206),
+                                          new SKColor(84, 176, 168),
+                                          new SKColor(117, 226, 217),
+                                          new SKColor(43, 205, 191),
                                           SKColors.Red,
                                           SKColors.Blue,
                                           SKColors.Green,
@@ -47,12 +47,12 @@ namespace Us.Standard.UsTools.Core
             oRes.oFontNames = aFontNames;
             oRes.oCharacter = aCharacter;
             int i = 0;
-            string s4 = "";
+            string sCode = "";
             for (i = 0; i <= iLength - 1; i = i + 1)
             {
-                s4 += oRes.oCharacter[RandomNumberGenerator.GetInt32(oRes.oCharacter.Length)];
+                sCode += oRes.oCharacter[RandomNumberGenerator.GetInt32(oRes.oCharacter.Length)];
             }
-            oRes.sCode = s4;
+            oRes.sCode = sCode;
             oRes.iLeftSpace = 5;
             return oRes;
         }
@@ -76,7 +76,7 @@ namespace Us.Standard.UsTools.Core
                     // One typeface, chosen at random from the found names, is used for every
                     // character of an image.
                     using var skFont = new SKFont(SKTypeface.FromFamilyName(oConfig.oFontNames[rand.Next(oConfig.oFontNames.Length)], SKFontStyle.Normal), rcnf._fontSize);
-                    using var font = new SKPaint
+                    using var paint = new SKPaint
                     {
                         IsAntialias = true,
                         Color = GetRandomColor(rcnf, rand)
@@ -89,10 +89,10 @@ namespace Us.Standard.UsTools.Core
                     int span = rcnf._imageWidth - rcnf._iLeftSpace;
                     for (int i = 0; i < _code.Length; i++)
                     {
-                        font.Color = GetRandomColor(rcnf, rand);
+                        paint.Color = GetRandomColor(rcnf, rand);
                         // The upper bound of Random.Next is exclusive, so the tilt is -10 to 9
                         // degrees and the vertical jitter below is -5 to 4.
-                        var angle = (float)rand.Next(-10, 10);//-10和10
+                        float angle = rand.Next(-10, 10);//-10和10
                         // Save and Restore keep each rotation local to one character so tilts do
                         // not accumulate.
                         canvas.Save();
@@ -101,7 +101,7 @@ namespace Us.Standard.UsTools.Core
                         // give span 95 and slots of 23, so character i starts at 23*i plus 0 to 4.
                         float left = (span / rcnf._codeLength) * (i) + rand.Next(0, rcnf._iLeftSpace);
                         float top = baseline + rand.Next(-5, 5);//5和-5
-                        canvas.DrawText(_code[i].ToString(), left, top, skFont, font);
+                        canvas.DrawText(_code[i].ToString(), left, top, skFont, paint);
                         canvas.Restore();
                     }
                     // Lines are optional, but noise always runs; a _DrawPixelCount of 0 draws
@@ -202,7 +202,7 @@ namespace Us.Standard.UsTools.Core
             List<string> allFont = new List<string>();
             var fontFamilies = manager.FontFamilies;
             int icheck = 0;
-            foreach (var font in fontFamilies)
+            foreach (var family in fontFamilies)
             {
                 
                 
@@ -218,7 +218,7 @@ namespace Us.Standard.UsTools.Core
                     }
                 }
                   
-                allFont.Add(font);
+                allFont.Add(family);
                
             }
 
