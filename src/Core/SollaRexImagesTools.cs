@@ -167,28 +167,28 @@ namespace Us.Standard.UsTools.Core
                         if (srcRatio > dstRatio)
                         {
                             // 从中心裁剪
-                            float newWidth2 = bitmap.Height * dstRatio;
-                            float x = (bitmap.Width - newWidth2) / 2;
-                            cropRect = new SKRect(x, 0, x + newWidth2, bitmap.Height);
+                            float cropWidth = bitmap.Height * dstRatio;
+                            float x = (bitmap.Width - cropWidth) / 2;
+                            cropRect = new SKRect(x, 0, x + cropWidth, bitmap.Height);
                         }
                         else
                         {
                             // 从中心裁剪
-                            float newHeight2 = bitmap.Width / dstRatio;
+                            float cropHeight = bitmap.Width / dstRatio;
                             // Taller sources lose equal bands at top and bottom, e.g. 600x800 into
                             // 300x300 keeps rows 100 to 700.
-                            float y = (bitmap.Height - newHeight2) / 2;
-                            cropRect = new SKRect(0, y, bitmap.Width, y + newHeight2);
+                            float y = (bitmap.Height - cropHeight) / 2;
+                            cropRect = new SKRect(0, y, bitmap.Width, y + cropHeight);
                         }
-                        SKBitmap resizedBitmap1 = new SKBitmap(para._targetwidth, para._targetheight);
-                        using (SKCanvas canvas = new SKCanvas(resizedBitmap1))
+                        SKBitmap croppedBitmap = new SKBitmap(para._targetwidth, para._targetheight);
+                        using (SKCanvas canvas = new SKCanvas(croppedBitmap))
                         {
                             // The crop rectangle is scaled into the full target, so the output is
                             // exactly _targetwidth by _targetheight.
                             canvas.DrawBitmap(bitmap, cropRect, new SKRect(0, 0, para._targetwidth, para._targetheight));
                         }
-                        SollaRex_SaveBitmap(resizedBitmap1, para._savepath, para._imgformat);
-                        resizedBitmap1.Dispose();
+                        SollaRex_SaveBitmap(croppedBitmap, para._savepath, para._imgformat);
+                        croppedBitmap.Dispose();
 
                         // Crop saves and returns on its own and never reaches the shared draw
                         // below.
