@@ -143,17 +143,17 @@ namespace Us.Standard.UsTools.Core
             }
 
             // Only the last dotted segment is kept, so ".tar.gz" is tested as ".gz".
-            var lastd = extname.Split('.');
-            if (lastd.Length > 1)
+            var extparts = extname.Split('.');
+            if (extparts.Length > 1)
             {
-                extname = "." + lastd[lastd.Length - 1];
+                extname = "." + extparts[extparts.Length - 1];
             }
 
             // The upload type is lowercased and wrapped in dots. The extension passes when its
             // lowercased text, followed by a dot, occurs in that string, so "jpg.png" accepts ".png"
             // but not ".pn", and ".gz" only when gz is listed.
-            string basedirstr = "." + set.uploadtype.ToLower() + ".";
-            if (basedirstr.IndexOf(extname.ToLower() + ".") < 0)
+            string uploadtypes = "." + set.uploadtype.ToLower() + ".";
+            if (uploadtypes.IndexOf(extname.ToLower() + ".") < 0)
             {
                 vi.result = -1;
                 vi.msg = string.Format(set.msg_error_ext, set.uploadtype);
@@ -197,12 +197,11 @@ namespace Us.Standard.UsTools.Core
             // id, user id and a yyyyMM month stamp follow.
             string path = set.uploadbasepath + LoginUserInfo.roleid + "/" + LoginUserInfo.userid + "/" + SollaRexDateTools.Now().ToString("yyyyMM");
 
-            string _path = _bpath;
             // A caller path replaces the default only when it resolves to the base directory or a
             // directory below it.
-            if (!string.IsNullOrEmpty(_path) && SollaRex_Upload_IsUnderBase(set.uploadbasepath, _path))
+            if (!string.IsNullOrEmpty(_bpath) && SollaRex_Upload_IsUnderBase(set.uploadbasepath, _bpath))
             {
-                path = _path;
+                path = _bpath;
             }
 
             // The logical path is mapped to a physical one, so the directory check and the
@@ -276,7 +275,7 @@ namespace Us.Standard.UsTools.Core
                 // Each step rounds to one decimal place and each threshold is a strict "greater
                 // than 1". 1536 bytes gives 1.5 KB and 0.0 MB, so the result is "1.5KB"; 1024
                 // bytes rounds to exactly 1.0 KB, so the result is "1024B".
-                double size = (double)iSize;
+                double size = iSize;
                 double tempsize_KB = Math.Round(size / 1024, 1);
                 double tempsize_MB = Math.Round(tempsize_KB / 1024, 1);
                 double tempsize_GB = Math.Round(tempsize_MB / 1024, 1);
@@ -308,11 +307,11 @@ namespace Us.Standard.UsTools.Core
             {
                 if (System.IO.File.Exists(files))
                 {
-                    System.IO.FileInfo ffa = new System.IO.FileInfo(files);    //只创建文件对象
-                    ssize = ffa.Length;
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(files);    //只创建文件对象
+                    ssize = fileInfo.Length;
                     // The template receives eight values in this order: full name, name, length,
                     // creation, last access and last write times, directory and extension.
-                    _back = string.Format(set.upload_file_info, ffa.FullName, ffa.Name, ffa.Length, ffa.CreationTime, ffa.LastAccessTime, ffa.LastWriteTime, ffa.DirectoryName, ffa.Extension);
+                    _back = string.Format(set.upload_file_info, fileInfo.FullName, fileInfo.Name, fileInfo.Length, fileInfo.CreationTime, fileInfo.LastAccessTime, fileInfo.LastWriteTime, fileInfo.DirectoryName, fileInfo.Extension);
                 }
             }
             return _back;
@@ -323,9 +322,9 @@ namespace Us.Standard.UsTools.Core
 
             if (System.IO.File.Exists(files))
             {
-                System.IO.FileInfo ffa = new System.IO.FileInfo(files);    //只创建文件对象
+                System.IO.FileInfo fileInfo = new System.IO.FileInfo(files);    //只创建文件对象
 
-                return ffa.Length;
+                return fileInfo.Length;
             }
 
             // A missing file reports size 0.
