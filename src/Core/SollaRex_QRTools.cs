@@ -28,7 +28,7 @@ namespace Us.Standard.UsTools.Core
 		/// <returns>条形码图片</returns>
 		public static SKBitmap UsCode128(string sCode, bool PureBarcode = false, int iHeight = 40, int iWidth = 200)
 		{
-			var write = new BarcodeWriter<SKBitmap>
+			var writer = new BarcodeWriter<SKBitmap>
 			{
 				Format = BarcodeFormat.CODE_128,
 				Options = new EncodingOptions
@@ -43,7 +43,7 @@ namespace Us.Standard.UsTools.Core
 			};
 			// Any exception from ZXing is thrown straight to the caller, since this method has no
 			// catch.
-			var bit = write.Write(sCode);
+			var bit = writer.Write(sCode);
 			return bit;
 		}
 		/// <summary>

@@ -170,8 +170,8 @@ namespace Us.Standard.UsTools.Core
                     {
                         // The quadrant scan uses the original colour bitmap, not the grayscale
                         // copy.
-                        var rotationResults = TryDifferentRegions(skBitmap, reader);
-                        results.AddRange(rotationResults);
+                        var regionResults = TryDifferentRegions(skBitmap, reader);
+                        results.AddRange(regionResults);
                     }
                 }
             }
