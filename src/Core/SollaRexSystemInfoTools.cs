@@ -85,8 +85,7 @@ namespace Us.Standard.UsTools.Core
             // A MySQL row is added only when the configured database is MySQL.
             if (dbtype == UsDBType.MySQL)
             {
-                var mysql_info = SollaRexSystemCMDLine.linux_version_mysql;
-                _core.Add(new SollaRexSystemRunItem { name = SollaRexSystemKeyLine.mysql, version = mysql_info });
+                _core.Add(new SollaRexSystemRunItem { name = SollaRexSystemKeyLine.mysql, version = SollaRexSystemCMDLine.linux_version_mysql });
             }
 
             #endregion
@@ -110,42 +109,42 @@ namespace Us.Standard.UsTools.Core
         /// Items are changed in place. An exception ends the loop and is swallowed, so entries
         /// after the failing one keep their command text as the version.
         /// </summary>
-        private static void SollaRexCheckAllServiceInfo(bool isStatus, ref List<SollaRexSystemRunItem> temp)
+        private static void SollaRexCheckAllServiceInfo(bool isStatus, ref List<SollaRexSystemRunItem> items)
         {
-            string tempstr = "";
+            string output = "";
 
             try
             {
 
 
 
-                foreach (var item in temp)
+                foreach (var item in items)
                 {
                     if (item.name == SollaRexSystemKeyLine.nginx)
                     {
 
                         // The nginx command is run through a different helper, and its msg field
                         // is used as the output.
-                        tempstr = ClearBadChar(SollaRexExtenExt.String_Linux_Bash_Result(item.version, 10).msg);
+                        output = ClearBadChar(SollaRexExtenExt.String_Linux_Bash_Result(item.version, 10).msg);
                     }
                     else
                     {
-                        tempstr = ClearBadChar(SollaRexExten.String_Linux_Bash(item.version, 10));
+                        output = ClearBadChar(SollaRexExten.String_Linux_Bash(item.version, 10));
 
                     }
 
                     // Only non-empty output is parsed; empty or null output ends up as "-".
-                    if (!string.IsNullOrEmpty(tempstr))
+                    if (!string.IsNullOrEmpty(output))
                     {
-                        tempstr = SollaRexCheck_VersionInfo(item.name, tempstr);
+                        output = SollaRexCheck_VersionInfo(item.name, output);
                     }
 
-                    if (string.IsNullOrEmpty(tempstr))
+                    if (string.IsNullOrEmpty(output))
                     {
-                        tempstr = "-";
+                        output = "-";
                     }
 
-                    item.version = tempstr;
+                    item.version = output;
 
                 }
 
@@ -166,10 +165,10 @@ namespace Us.Standard.UsTools.Core
             {
                 // "nginx version: nginx/1.24.0" splits into two parts on '/', giving "1.24.0".
                 // Output with any other number of slashes is left unchanged.
-                var temp = sversion.Split('/');
-                if (temp.Length == 2)
+                var parts = sversion.Split('/');
+                if (parts.Length == 2)
                 {
-                    sversion = temp[1]; // 提取版本号
+                    sversion = parts[1]; // 提取版本号
                 }
             }
 
