@@ -21,8 +21,8 @@ namespace Us.Standard.UsTools.Core
             List<SollaRexDict_Set_Basic> _sollaRexDict_Sets = new List<SollaRexDict_Set_Basic>();
             // The field list must name exactly three columns in order key, name, group; any other
             // count returns an empty list.
-            string[] _Fiedlist = list.Split(',');
-            if (_Fiedlist.Length !=3)
+            string[] _FieldList = list.Split(',');
+            if (_FieldList.Length !=3)
                 return _sollaRexDict_Sets;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -31,9 +31,9 @@ namespace Us.Standard.UsTools.Core
                 // through Ext_IsDBNull, so a database null is not stored as DBNull.
                 SollaRexDict_Set_Basic temp = new SollaRexDict_Set_Basic()
                 {
-                    k = dr[_Fiedlist[0]].Ext_IsDBNull(),
-                    name = dr[_Fiedlist[1]].Ext_IsDBNull(),
-                    g = dr[_Fiedlist[2]].Ext_IsDBNull()
+                    k = dr[_FieldList[0]].Ext_IsDBNull(),
+                    name = dr[_FieldList[1]].Ext_IsDBNull(),
+                    g = dr[_FieldList[2]].Ext_IsDBNull()
                 };
                 _sollaRexDict_Sets.Add(temp);
             }
@@ -47,22 +47,22 @@ namespace Us.Standard.UsTools.Core
         public static List<SollaRexDict_Set> SollaRexDataTableToDict_All(DataTable dt, string list = "k,name,g,id,sort,t")
         {
             List<SollaRexDict_Set> _sollaRexDict_Sets = new List<SollaRexDict_Set>();
-            string[] _Fiedlist = list.Split(',');
+            string[] _FieldList = list.Split(',');
             // Six names are required in the order key, name, group, id, sort, remark; any other
             // count yields an empty list.
-            if (_Fiedlist.Length != 6)
+            if (_FieldList.Length != 6)
                 return _sollaRexDict_Sets;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 var dr = dt.Rows[i];
                 SollaRexDict_Set temp = new SollaRexDict_Set()
                 {
-                    k = dr[_Fiedlist[0]].Ext_IsDBNull(),
-                    name = dr[_Fiedlist[1]].Ext_IsDBNull(),
-                    g = dr[_Fiedlist[2]].Ext_IsDBNull(),
-                    id = dr[_Fiedlist[3]].Ext_IsDBNull(),
-                    sort = dr[_Fiedlist[4]].Ext_IsDBNull().Ext_ToInt(),
-                    t = dr[_Fiedlist[5]].Ext_IsDBNull()
+                    k = dr[_FieldList[0]].Ext_IsDBNull(),
+                    name = dr[_FieldList[1]].Ext_IsDBNull(),
+                    g = dr[_FieldList[2]].Ext_IsDBNull(),
+                    id = dr[_FieldList[3]].Ext_IsDBNull(),
+                    sort = dr[_FieldList[4]].Ext_IsDBNull().Ext_ToInt(),
+                    t = dr[_FieldList[5]].Ext_IsDBNull()
 
                 };
                 _sollaRexDict_Sets.Add(temp);
