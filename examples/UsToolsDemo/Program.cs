@@ -1,5 +1,5 @@
 /*
- * Runs every job of the library once and prints what each returns.
+ * Runs each helper of the library once and prints what it returns.
  * Usage: UsToolsDemo [text] [shell command] [user agent] [upload file name] [upload size] [image to scan]
  * Images are written to ./demo-out; the config file goes to the logical path /demo/config.json.
  */
@@ -27,7 +27,7 @@ string outDir = Path.GetFullPath("demo-out");
 Directory.CreateDirectory(outDir);
 string Out(string name) => Path.Combine(outDir, name);
 
-// 1. Client request info
+// Client request info
 var context = new DefaultHttpContext();
 context.Connection.RemoteIpAddress = IPAddress.Parse("::1");
 context.Request.Headers["User-Agent"] = agent;
@@ -39,28 +39,28 @@ Console.WriteLine($"[client] ua={request.UserAgent()} ip={SollaRexClientTools.Us
 Console.WriteLine($"[client] browser={SollaRexClientTools.UsGetBrower(request)}/{SollaRexClientTools.UsGetBrower_Android(agent)} os={SollaRexClientTools.UsGetOSName(request)}/{SollaRexClientTools.UsGetOSName_Android(agent)}");
 Console.WriteLine($"[client] mobile={SollaRexClientTools.Us_IsMobile(request)} weixin={SollaRexClientTools.Us_IsWeixinWeb(request)} ajax={SollaRexClientTools.Us_IsAjaxRequest(request)} referer='{SollaRexClientTools.UsGetRequestSrc(request)}' source={SollaRexClientTools.UsGetRequestSrcNoNull(request)}");
 
-// 2. Config
+// Config
 string configPath = "/demo/config.json";
 var config = new Us_Core_Upload_Set { uploadtype = "png.jpg", uploadsize = 1 };
 Console.WriteLine($"[config] save={SollaRexConfigTools.SollaRex_SaveConfig(config, configPath)} file={SollaRexMapPath.UsPath(configPath)}");
 Console.WriteLine($"[config] uploadtype={SollaRexConfigTools.SollaRex_GetJSONKey("uploadtype", configPath)} typed.uploadsize={SollaRexConfigTools.SollaRex_GetConfig<Us_Core_Upload_Set>(configPath).uploadsize} all.length={SollaRexConfigTools.SollaRex_GetJSONKeyV2(configPath).Length}");
 
-// 3. Results
+// Results
 var kapi = new KAPIResult { result = 1, msg = text, data = text.Length };
 Console.WriteLine($"[result] {kapi.ToAPIResult().ToJSONString()} {kapi.ToAPIResult().ToKAPIResult().ToJSONString()} pick={"".Ext_UsDoubleSelect(text)}");
 
-// 4. Shell
+// Shell
 Console.WriteLine($"[shell] bash='{SollaRexExten.String_Linux_Bash(command).Trim()}' result={SollaRexExtenExt.String_Linux_Bash_Result(command).ToJSONString()}");
 
-// 5. Cleaning
+// Cleaning
 string bad = text + "' or 1=1 -- a-b,c";
 Console.WriteLine($"[clean] sql='{bad.Ext5_SQLBadChar()}' url='{bad.Ext5_URLBadChar()}'");
 
-// 6. Base64
+// Base64
 string encoded = SollaRexBase64Tools.Encrypt(text);
 Console.WriteLine($"[base64] {encoded} -> {SollaRexBase64Tools.Decrypt(encoded)}");
 
-// 7. System info
+// System info
 var system = SollaRexSystemInfoTools.SollaRexGetSystemInfo();
 Console.WriteLine($"[system] {system.System} {system.Version} {system.arch} static={SollaRexSystemInfoTools.SollaRexGetSystemInfo_Static().System} db={SollaRexSystemInfoTools.GetDBTypeName(UsDBType.PostgreSQL)}");
 foreach (var item in SollaRexSystemInfoTools.SollaRexGetAllServiceInfo(UsDBType.PostgreSQL, true))
@@ -68,7 +68,7 @@ foreach (var item in SollaRexSystemInfoTools.SollaRexGetAllServiceInfo(UsDBType.
     Console.WriteLine($"[system] {item.name}: {item.version} {item.status}");
 }
 
-// 8. Monitoring
+// Monitoring
 var network = new SollaRexSystemNetworkTools();
 UsKSCpuTools.StartMonitoring();
 network.StartMonitoring();
@@ -79,7 +79,7 @@ network.StopMonitoring();
 var memory = UsKSMemoryInfoTools.GetMemoryInfo();
 Console.WriteLine($"[monitor] memory total={memory.TotalMemory} used={memory.UsedMemory} usage={memory.MemoryUsage}%");
 
-// 9. Thread pool
+// Thread pool
 using (var done = new ManualResetEventSlim())
 {
     string upper = null;
@@ -88,14 +88,14 @@ using (var done = new ManualResetEventSlim())
     Console.WriteLine($"[threadpool] {upper}");
 }
 
-// 10. Time
+// Time
 int seconds = 90061;
 foreach (KT_Parse_Time_Format_Type type in Enum.GetValues(typeof(KT_Parse_Time_Format_Type)))
 {
     Console.WriteLine($"[time] {type}: {SollaRexCoreOtherTools.Parse_Time_From_Seconds(seconds, type)}");
 }
 
-// 11. Dictionaries
+// Dictionaries
 var table = new DataTable();
 foreach (string column in "k,name,g,id,sort,t".Split(','))
 {
@@ -105,13 +105,13 @@ table.Rows.Add("1", text, "demo", "10", "2", "type");
 Console.WriteLine($"[dict] basic={UsKJSONTools.SerializeObjectV2(SollaRexDict_SetTools.SollaRexDataTableToDict(table), true)}");
 Console.WriteLine($"[dict] all={UsKJSONTools.SerializeObjectV2(SollaRexDict_SetTools.SollaRexDataTableToDict_All(table), true)} entity={UsKJSONTools.SerializeObjectV2(SollaRexDict_SetTools.SollaRexDataTableToDictEntity(table.Rows[0], "t"), true)}");
 
-// 12. KVP file content
+// KVP file content
 string configFile = SollaRexMapPath.UsPath(configPath);
 Console.WriteLine($"[kvp] exists={KvpFileTools.Exists(configFile)} length={KvpFileTools.GetContentAsync(configFile).Result.Length}");
 KvpFileTools.Invalidate(configFile);
 KvpFileTools.ClearAll();
 
-// 13. Captcha
+// Captcha
 var run = new SollaRex_Captcha_Draw_Run { _codeLength = 4, _imageWidth = 120, _imageHeight = 40, _fontSize = 24 };
 File.WriteAllBytes(Out("captcha.png"), SollaRex_CaptchaTools.Captcha_In(run, out string code));
 var check = SollaRexCaptchaCheckTools.GetInstance();
@@ -124,7 +124,7 @@ entries["expired"].dend = DateTime.Now.AddMinutes(-1);
 Console.WriteLine($"[captcha] code={code} right={check.Check("right", code)} wrong={check.Check("wrong", code + "x")} expired={check.Check("expired", code)}");
 check.ClearTimeOut();
 
-// 14. QR / barcode
+// QR / barcode
 SollaRex_ImagesTools.SollaRex_SaveBitmap(SollaRex_QRTools.UsQrCode(text), Out("qr.png"), SollaRex_ImageFormat.Png);
 SollaRex_ImagesTools.SollaRex_SaveBitmap(SollaRex_QRTools.UsQrCode(text, Out("captcha.png")), Out("qr-logo.png"), SollaRex_ImageFormat.Png);
 File.WriteAllBytes(Out("code128.png"), SollaRex_QRTools.UsCode128_byte(text));
@@ -134,7 +134,7 @@ foreach (string image in new[] { Arg(5, Out("qr.png")), Out("qr-logo.png") })
     Console.WriteLine($"[qr] {Path.GetFileName(image)}: result={scan.result} msg={scan.msg} text={(scan.data.Count > 0 ? scan.data[0].Text : "")}");
 }
 
-// 15. Images
+// Images
 Console.WriteLine($"[image] resize={SollaRex_ImagesTools.SollaRex_ResizeImage(Out("qr.png"), Out("qr-small.png"), 100, 60, ResizeMode.ScaleProportional, SollaRex_ImageFormat.Png)} crop={SollaRex_ImagesTools.SollaRex_ResizeImage(SollaRex_ImagesTools.SollaRex_ReadImage_FromPath(Out("qr.png")), Out("qr-crop.png"), 100, 60, ResizeMode.Crop, SollaRex_ImageFormat.Png)}");
 SKBitmap small = SollaRex_ImagesTools.SollaRex_ReadImage_From_Path(Out("qr-small.png"));
 byte[] bytes = SollaRex_ImagesTools.SollaRex_Bitmap_To_Byte(small);
@@ -143,7 +143,7 @@ SKBitmap back = SollaRex_ImagesTools.SollaRex_Base64_To_BitMap("data:image/png;b
 SollaRex_ImagesTools.SollaRex_Bitmap_Save_File(SollaRex_ImagesTools.SollaRex_Byte_To_Bitmap(SollaRex_ImagesTools.SollaRex_Base64_To_Byte(base64)), Out("qr-copy.png"));
 Console.WriteLine($"[image] small={small.Width}x{small.Height} bytes={bytes.Length} stream={SollaRex_ImagesTools.SollaRex_Bitmap_To_Stream(small).Length} base64={base64.Length} back={back.Width}x{back.Height}");
 
-// 16. Upload helpers
+// Upload helpers
 string fixedName = uploadName;
 SollaRexUploadTools.SollaRexFileGetExtAdd(ref fixedName);
 Us_Core_FileName upfile = SollaRexUploadTools.SollaRex_FileInfo_Get(uploadName);

@@ -50,9 +50,9 @@ namespace UsTools.Tests
             Assert.Equal(code, run.config.sCode);
 
             var check = SollaRexCaptchaCheckTools.GetInstance();
-            check.Add("job", code);
-            Assert.Equal(SollaRexCaptchaData_Return.OK, check.Check("job", " " + code.ToLower() + " "));
-            Assert.Equal(SollaRexCaptchaData_Return.Err, check.Check("job", code));
+            check.Add("drawn", code);
+            Assert.Equal(SollaRexCaptchaData_Return.OK, check.Check("drawn", " " + code.ToLower() + " "));
+            Assert.Equal(SollaRexCaptchaData_Return.Err, check.Check("drawn", code));
         }
 
         [Fact]
